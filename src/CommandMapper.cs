@@ -78,11 +78,11 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
             cmds.Enqueue(CreateEAKCommand());
 
-            var repStats = new CommandInformation {CommandType = CommandType.CmdPcRequestReport};
+            var repStats = new CommandInformation {CommandType = CommandType.Reports};
             var cmdRepStats = new InstrumentCommand(repStats, () => Instrument.SendCommand("REP 8"));
             cmds.Enqueue(cmdRepStats);
 
-            var memPool = new CommandInformation {CommandType = CommandType.CmdPcRequestReport};
+            var memPool = new CommandInformation {CommandType = CommandType.Reports};
             var cmdMemPool = new InstrumentCommand(memPool, () => Instrument.SendCommand("REP 7"));
             cmds.Enqueue(cmdMemPool);
 
@@ -100,11 +100,11 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             var cmdStatusReport = new InstrumentCommand(setStatusReportInfo, () => Instrument.SendCommand(cmdStringStatusReport));
             cmds.Enqueue(cmdStatusReport);
 
-            var repInstrumentStarup = new CommandInformation {CommandType = CommandType.CmdPcRequestReport};
+            var repInstrumentStarup = new CommandInformation {CommandType = CommandType.Reports};
             var cmdRepStartupStatus = new InstrumentCommand(repInstrumentStarup, () => Instrument.SendCommand("REP 21"));
             cmds.Enqueue(cmdRepStartupStatus);
 
-            var repADConverterInfo = new CommandInformation {CommandType = CommandType.CmdPcRequestReport};
+            var repADConverterInfo = new CommandInformation {CommandType = CommandType.Reports};
             var cmdRepRepADConverterInfo = new InstrumentCommand(repADConverterInfo, () => Instrument.SendCommand("REP 17"));
             cmds.Enqueue(cmdRepRepADConverterInfo);
 
@@ -216,7 +216,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             // parsed below.
             if (!response.HasData) return true;
 
-            if (response.CommandType == CommandType.RplyVersion)
+            if (response.CommandType == CommandType.Ready)
             {
                 // parse the version
                 string versionName;
@@ -236,7 +236,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 // handshake timeout; the remaining handshake steps run without a timer.
                 StopTimer();
             }
-            else if (response.CommandType == CommandType.RplyLog)
+            else if (response.CommandType == CommandType.Log)
             {
                 string logMessage, additionalInformation;
                 uint logCompletionStatusCode;
@@ -247,7 +247,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
                 MultiskanGOInstrument.ReportGenerator.AddErrorLog(logCompletionStatusCode, dateTime, MultiskanGOInstrument.GetErrorMessage((int)logCompletionStatusCode, isError, isWarning, false));
             }
-            else if (response.CommandType == CommandType.RplyReport)
+            else if (response.CommandType == CommandType.Reports)
             {
                 var reportResponseType = InstrumentCmdParser.GetReportResponseType(response.ResponseString);
 
@@ -427,21 +427,21 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         public override IResponse ParseResponse(string response)
         {
             CommandType commandType;
+            bool isInformationOnly;
             bool hasData;
-            bool checkInterfaceError;
-            bool heatingOutOfLimits;
-            bool coolingOutOfLimits;
-            bool usbPowerOutputOff;
-            bool isMarkedForInvalidation;
-            uint crcValue;
+            bool isExecuting;
+            bool isExecuted;
+            bool isError;
+            bool isWarning;
+            uint statusCode;
 
-            InstrumentCmdParser.ParseResponse(response, out commandType, out hasData, out checkInterfaceError, out heatingOutOfLimits,
-                out coolingOutOfLimits, out usbPowerOutputOff, out isMarkedForInvalidation, out crcValue);
+            InstrumentCmdParser.ParseResponse(response, out commandType, out isInformationOnly, out hasData, out isExecuting,
+                out isExecuted, out isError, out isWarning, out statusCode);
 
-            var resultResponse = CreateResponse(response, commandType, hasData, checkInterfaceError, heatingOutOfLimits, coolingOutOfLimits, usbPowerOutputOff, isMarkedForInvalidation, (int) crcValue);
+            var resultResponse = CreateResponse(response, commandType, isInformationOnly, hasData, isExecuting, isExecuted, isError, isWarning, (int) statusCode);
 
             // Temperature parsing BEGIN
-            if (commandType == CommandType.RplyEvent && response.Trim().Split(' ').Length == 7)
+            if (commandType == CommandType.GetTemperatures && response.Trim().Split(' ').Length == 7)
             {
                 uint resultFirstMeasurement, resultSecondMeasurement, resultThirdMeasurement, resultFourthMeasurement, resultFifthMeasurement,
                     resultSixthMeasurement;

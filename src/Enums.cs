@@ -82,6 +82,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
     /// </summary>
     public enum StartupStatusReportItem
     {
+        Undefined = 0,
         CurrentSystemTickCountCheck = 0,
         PlateMovementStartupCheck = 1,
         PlateHeadMovementStartupCheck = 2,

@@ -3,6 +3,7 @@ using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Instrument;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.Instrument;
+using Brimerel.MIP.Reader.MultiskanGO.Domain;
 using System;
 
 namespace Brimerel.MIP.Reader.MultiskanGO.Instrument

@@ -101,7 +101,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
         /// <summary>
         /// Maps shake speed to instrument mode. 
-        /// The BACKGROUND mode has only hidden speed. We set it to LOW.
+        /// The BACKGROUND mode has only hidden speed. We set it to LowSpeed.
         /// </summary>
         protected Reader.Domain.ShakeSpeed Speed
         {
@@ -112,7 +112,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 Reader.Domain.ShakeSpeed speed = (DomainStep as ShakeStep).Speed.Value;
                 if ((DomainStep as ShakeStep).ShakeType == Reader.Domain.ShakeType.LinearBackground)
                 {
-                    speed = Reader.Domain.ShakeSpeed.LOW;
+                    speed = Reader.Domain.ShakeSpeed.LowSpeed;
                 }
                 return speed;
             }

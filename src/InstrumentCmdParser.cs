@@ -576,10 +576,10 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
 			// Both fast modes accept only the FastMeasurement sampling time. Any other combination
 			// is rejected here rather than by the instrument.
-			if (mode == Domain.MeasurementMode.WellwiseFastMode && samplingTime != MultiskanGOSamplingTime.FastMeasurement)
+			if (mode == MeasurementMode.WellwiseFastMode && samplingTime != MultiskanGOSamplingTime.FastMeasurement)
 				throw new CommandParsingException("The measurement mode " + mode + " requires sampling time " + MultiskanGOSamplingTime.FastMeasurement);
 
-			if (mode == Domain.MeasurementMode.PlatewiseFastMode && samplingTime != MultiskanGOSamplingTime.FastMeasurement)
+			if (mode == MeasurementMode.PlatewiseFastMode && samplingTime != MultiskanGOSamplingTime.FastMeasurement)
 				throw new CommandParsingException("The measurement mode " + mode + " requires sampling time " + MultiskanGOSamplingTime.FastMeasurement);
 
 			StringBuilder cmdString = new StringBuilder();

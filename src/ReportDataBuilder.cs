@@ -246,11 +246,11 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                         {
                             switch (temperature.Key)
                             {
-                                case InstrumentCmdParser.TemperatureElements.Baseplate:
-                                case InstrumentCmdParser.TemperatureElements.Well:
-                                case InstrumentCmdParser.TemperatureElements.BottomOptics:
-                                case InstrumentCmdParser.TemperatureElements.Filter:
-                                case InstrumentCmdParser.TemperatureElements.AmbientAir:
+                                case InstrumentCmdParser.TemperatureElements.BottomFront:
+                                case InstrumentCmdParser.TemperatureElements.BottomRear:
+                                case InstrumentCmdParser.TemperatureElements.TopRear:
+                                case InstrumentCmdParser.TemperatureElements.TopFront:
+                                case InstrumentCmdParser.TemperatureElements.CuvetteStation:
                                     dictionary.Add(resourceManager.GetString(temperature.Key.ToString()),
                                                    (temperature.Value.Temperature / 10f).ToString());
                                     break;
@@ -274,11 +274,11 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                             HeatingElementParameter data_ = parameter.Value;
                             switch (parameter.Key)
                             {
-                                case InstrumentCmdParser.TemperatureElements.Baseplate:
-                                case InstrumentCmdParser.TemperatureElements.Well:
-                                case InstrumentCmdParser.TemperatureElements.BottomOptics:
-                                case InstrumentCmdParser.TemperatureElements.Filter:
-                                case InstrumentCmdParser.TemperatureElements.AmbientAir:
+                                case InstrumentCmdParser.TemperatureElements.BottomFront:
+                                case InstrumentCmdParser.TemperatureElements.BottomRear:
+                                case InstrumentCmdParser.TemperatureElements.TopRear:
+                                case InstrumentCmdParser.TemperatureElements.TopFront:
+                                case InstrumentCmdParser.TemperatureElements.CuvetteStation:
                                     // Each label is the localized element name followed by the
                                     // parameter suffix. The suffix keeps the keys distinct within
                                     // one element's dictionary.

@@ -36,7 +36,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
             var mws = protocol
                 .ProtocolSteps
-                .Where(s => s.Type == StepType.PhotometricMultiWavelengthMeasurement)
+                .Where(s => s.Type == StepType.PhotometricMeasurement)
                 .Select(s => s as PhotometricMultiWavelengthMeasurementStep)
                 .ToList();
 

@@ -96,7 +96,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Max: .
+        ///   Looks up a localized string similar to Cuvette Measure Channel Max:.
         /// </summary>
         internal static string CuvetteMeasureChannelMax {
             get {
@@ -105,7 +105,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Min: .
+        ///   Looks up a localized string similar to Cuvette Measure Channel Min:.
         /// </summary>
         internal static string CuvetteMeasureChannelMin {
             get {
@@ -114,7 +114,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Max: .
+        ///   Looks up a localized string similar to Cuvette Reference Channel Max:.
         /// </summary>
         internal static string CuvetteReferenceChannelMax {
             get {
@@ -123,7 +123,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Min: .
+        ///   Looks up a localized string similar to Cuvette Reference Channel Min:.
         /// </summary>
         internal static string CuvetteReferenceChannelMin {
             get {
@@ -241,7 +241,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Max: .
+        ///   Looks up a localized string similar to Plate Measure Channel Max:.
         /// </summary>
         internal static string PlateMeasureChannelMax {
             get {
@@ -250,7 +250,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Min: .
+        ///   Looks up a localized string similar to Plate Measure Channel Min:.
         /// </summary>
         internal static string PlateMeasureChannelMin {
             get {
@@ -277,7 +277,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Max: .
+        ///   Looks up a localized string similar to Plate Reference Channel Max:.
         /// </summary>
         internal static string PlateReferenceChannelMax {
             get {
@@ -286,7 +286,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Min: .
+        ///   Looks up a localized string similar to Plate Reference Channel Min:.
         /// </summary>
         internal static string PlateReferenceChannelMin {
             get {
