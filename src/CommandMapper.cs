@@ -532,7 +532,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                     // The invariant culture keeps the decimal point fixed, for example "37.2
                     // 25.0", whatever the machine's locale.
                     resultResponse.RunLogData.Message =
-                        $"{resultResponse.IncubatorTemperature.ToString(CultureInfo.InvariantCulture)} {resultResponse.CuvetteTemperature.ToString(CultureInfo.InvariantCulture)}";
+                        $"{resultResponse.IncubatorTemperature.ToString("F1", CultureInfo.InvariantCulture)} {resultResponse.CuvetteTemperature.ToString("F1", CultureInfo.InvariantCulture)}";
                 }
             }
             // Temperature parsing END
