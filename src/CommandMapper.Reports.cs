@@ -29,14 +29,15 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         /// <summary>
         /// Refills the report generator from the device: a temperature reading first, because the
         /// temperature control parameters take the raw temperatures, then the reports and the error
-        /// log. Start, progress and completion are reported to the instrument as in
-        /// InstrumentExtraSettingsUpdate; completion follows the last command.
+        /// log, which is read anew rather than added to. Start, progress and completion are
+        /// reported to the instrument as in InstrumentExtraSettingsUpdate; completion follows the
+        /// last command.
         /// </summary>
         private Queue<IInstrumentCommand> GetReports()
         {
             var procedure = InstrumentAsyncProcedures.GetReports;
             Instrument.InstrumentAsyncProcedureStart(procedure);
-            MultiskanGOInstrument.ReportGenerator.ClearAllReportData();
+            MultiskanGOInstrument.ReportGenerator.ClearErrorLogs();
 
             CommandType temperatureType, reportsType, logType;
             string temperatureCmdString, reportsCmdString, logCmdString;

@@ -122,6 +122,9 @@ public class InstrumentJobTests
         Assert.Equal(new uint[] { 105, 12 }, errors.Select(e => e.Id));
         Assert.Equal("Warning 105", errors[0].Description);
         Assert.Equal(new DateTime(2026, 12, 5, 14, 40, 51), errors[0].ErrorDate);
+
+        rig.Runner.Execute(new InstrumentProcedure(InstrumentAsyncProcedures.GetReports));
+        Assert.Equal(2, first(ReportType.ErrorLog).ErrorLogDatas.Count);
     }
 
     [Fact]
