@@ -75,8 +75,6 @@ namespace Brimerel.MIP.Reader.Simulation
         /// </summary>
         public List<string> Received { get; } = new List<string>();
 
-        public uint[] PlateGeometry { get; private set; }
-
         public void Send(string text)
         {
             foreach (string line in text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
@@ -127,9 +125,6 @@ namespace Brimerel.MIP.Reader.Simulation
                         PowerSaveMode = uint.Parse(args[1]);
                         PowerSaveDelay = uint.Parse(args[2]);
                     }
-                    break;
-                case "PLA":
-                    PlateGeometry = args.Select(uint.Parse).ToArray();
                     break;
                 case "SEL":
                     _points = DecodePoints(args);
