@@ -156,9 +156,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
             if (cmds.Count == 0)
             {
-                // With nothing optional to send, the handshake is reported done here directly,
-                // because no Executed event will arrive to call HandshakeDone.
-                Instrument.SetHandshakeDone(true, false, 0, null);
+                // With nothing optional to send, the handshake ends here directly, because no
+                // Executed event will arrive to call HandshakeDone.
+                HandshakeDone();
             }
             else
             {

@@ -155,9 +155,10 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             {
                 measurementMode = MeasurementMode.WellwisePrecisionMode;
                 // Unlike the cuvette step, a multi-wavelength plate read still honours continuous
-                // mode through the sampling time while staying in wellwise mode.
+                // mode, as wellwise fast mode with the fast sampling time.
                 if (IsContinuosMode)
                 {
+                    measurementMode = MeasurementMode.WellwiseFastMode;
                     samplingTime = MultiskanGOSamplingTime.Measurement250;
                 }
                 else

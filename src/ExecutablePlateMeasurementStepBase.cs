@@ -46,9 +46,6 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                         currentPlateId,
                         defaultTimer)
         {
-            // Only this constructor sets Dimensions and CurrentArea; steps built from LayoutData
-            // leave them null, and CreateDefinePlateCmd or CreateSelectMeasurePointsCmd would then
-            // throw.
             Dimensions = dimensions;
             CurrentArea = currentArea;
             // Runs after the base constructor, because it reads DomainStep from the base.
@@ -80,7 +77,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                         layout.CurrentPlateId,
                         defaultTimer)
         {
-            // Dimensions and CurrentArea stay null in this path.
+            PlateLayoutData plateLayoutData = layout as PlateLayoutData;
+            Dimensions = plateLayoutData.GetCurrentPlateDimensions();
+            CurrentArea = plateLayoutData.CurrentArea;
             SetWellPointGrid();
         }
 

@@ -26,9 +26,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         /// </summary>
         protected ulong TotalTime
         {
-            // The cast applies before the multiply, so fractions of a second are dropped: 2.7 s
-            // gives 2 × 100 = 200 centiseconds, not 270. Throws if ShakeDuration has no value.
-            get { return (ulong)((DomainStep as ShakeStep).ShakeDuration.Value).TotalSeconds * 100; }
+            // The multiply comes before the cast, so 2.7 s gives 270 centiseconds. Throws if
+            // ShakeDuration has no value.
+            get { return (ulong)(((DomainStep as ShakeStep).ShakeDuration.Value).TotalSeconds * 100); }
         }
 
         /// <summary>
@@ -40,13 +40,13 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             {
                 // OnTime.Value is read even for continuous shaking, so it must hold a value there
                 // too, though it is then overwritten.
-                ulong value = (ulong)((DomainStep as ShakeStep).OnTime.Value).TotalSeconds * 100;
+                ulong value = (ulong)(((DomainStep as ShakeStep).OnTime.Value).TotalSeconds * 100);
 
                 // Continuous shaking is on for the whole duration, so on time equals the total
                 // time and off time is zero.
                 if ((DomainStep as ShakeStep).ShakeType == Reader.Domain.ShakeType.LinearContinuous)
                 {
-                    value = (ulong)((DomainStep as ShakeStep).ShakeDuration.Value).TotalSeconds * 100;
+                    value = (ulong)(((DomainStep as ShakeStep).ShakeDuration.Value).TotalSeconds * 100);
                 }
 
                 return value;
@@ -60,7 +60,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         {
             get
             {
-                ulong value = (ulong)((DomainStep as ShakeStep).OffTime.Value).TotalSeconds * 100;
+                ulong value = (ulong)(((DomainStep as ShakeStep).OffTime.Value).TotalSeconds * 100);
 
                 if ((DomainStep as ShakeStep).ShakeType == Reader.Domain.ShakeType.LinearContinuous)
                 {

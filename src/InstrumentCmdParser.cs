@@ -346,6 +346,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 				case CommandType.BlankAction:
 				case CommandType.ShakePlate:
 				case CommandType.Abort:
+				case CommandType.PowerParameter:
 					return false;
 
 				default:

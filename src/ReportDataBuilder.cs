@@ -42,8 +42,8 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         private readonly Instrument _instrument;
 
         /// <summary>
-        /// These start as empty instances, so the reports work before any data arrives. After the
-        /// Clear methods run, they are null.
+        /// These start as empty instances, so the reports work before any data arrives. The Clear
+        /// methods put empty instances back.
         /// </summary>
         private PositioningOffsets _positioningOffsets = new PositioningOffsets();
         private ADConverterInfo _adConverterInfo = new ADConverterInfo();
@@ -366,8 +366,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                     {
                         var xyInfo = XYPositionInfo;
 
-                        // This throws NullReferenceException if ClearXYPositionInfo ran and no new
-                        // offsets were added. PlateOutOffset is not part of the report.
+                        // PlateOutOffset is not part of the report.
                         dictionary.Add(Resources.MultiskanGO_Instrument.REP_XYPositionInfoXPositionResolution,
                                        xyInfo.HeadStep.ToString());
                         dictionary.Add(Resources.MultiskanGO_Instrument.REP_XYPositionInfoYPositionResolution,
@@ -398,8 +397,6 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                     {
                         var adInfo = ADConverterInfo;
 
-                        // This throws NullReferenceException after ClearADConverterInfo unless new
-                        // info was added first.
                         dictionary.Add(Resources.MultiskanGO_Instrument.REP_ADConverterInfoOffset,
                                        adInfo.Offset.ToString());
                         dictionary.Add(Resources.MultiskanGO_Instrument.REP_ADConverterInfoNoise,
@@ -594,24 +591,23 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             _positioningOffsets = value;
         }
         /// <summary>
-        /// Unlike the dictionary clears, this sets the field to null rather than emptying it. An
-        /// XYPositionInfo report then fails until new offsets are added.
+        /// Like the dictionary clears, this leaves empty offsets, which an XYPositionInfo report
+        /// shows as zeros until new offsets are added.
         /// </summary>
         public void ClearXYPositionInfo()
         {
-            _positioningOffsets = null;
+            _positioningOffsets = new PositioningOffsets();
         }
         public void AddADConverterInfo(ADConverterInfo value)
         {
             _adConverterInfo = value;
         }
         /// <summary>
-        /// As with the positioning offsets, this leaves a null that an ADconverterInfo report
-        /// dereferences.
+        /// As with the positioning offsets, this leaves empty info for an ADconverterInfo report.
         /// </summary>
         public void ClearADConverterInfo()
         {
-            _adConverterInfo = null;
+            _adConverterInfo = new ADConverterInfo();
         }
         public void AddGratingConstant(InstrumentCmdParser.GratingConstants method, float value)
         {

@@ -46,11 +46,13 @@ public class InstrumentJobTests
         Assert.Equal("AD-Converter Calibration Offset Error", failed.Description);
     }
 
-    [Fact]
-    public void ErrorReplyDuringHandshakeReachesTheEvent()
+    [Theory]
+    [InlineData("EAK")]
+    [InlineData("REP")]
+    public void ErrorReplyDuringHandshakeReachesTheEvent(string failingCommand)
     {
         var rig = new Rig();
-        rig.Reader.ErrorCodes["EAK"] = 5;
+        rig.Reader.ErrorCodes[failingCommand] = 5;
 
         Assert.False(rig.Runner.Connect());
 
@@ -125,6 +127,10 @@ public class InstrumentJobTests
 
         rig.Runner.Execute(new InstrumentProcedure(InstrumentAsyncProcedures.GetReports));
         Assert.Equal(2, first(ReportType.ErrorLog).ErrorLogDatas.Count);
+
+        reports.ClearAllReportData();
+        Assert.Equal("0", first(ReportType.XYPositionInfo).Data["X - Calibrated Step Offset:"]);
+        Assert.Equal("0", first(ReportType.ADconverterInfo).Data["Noise Level:"]);
     }
 
     [Fact]
@@ -144,6 +150,7 @@ public class InstrumentJobTests
         Assert.Equal(PowerSaveMode.StandBy, description.ExtraSettings.PowerSave.Mode);
         Assert.Equal(15u, description.ExtraSettings.PowerSave.UiDelay);
         Assert.Equal(300, description.IncubatorSetTemperature);
+        Assert.False(rig.Mapper.ParseResponse("PAR 5 2 15").HasData);
     }
 
     [Fact]

@@ -58,7 +58,7 @@ public class ProtocolStepJobTests
     }
 
     [Fact]
-    public void SingleWavelengthPlateMeasurementUsesThePlatewiseMode()
+    public void PlateMeasurementModeFollowsTheWavelengthCountAndContinuousMode()
     {
         var rig = Rig.Connected();
         rig.Creator.SetLayout(Plate96(new Point2D(2, 1)));
@@ -69,6 +69,11 @@ public class ProtocolStepJobTests
         var record = Assert.Single(rig.Runner.Measurements);
         Assert.Equal(new[] { 2, 1, 1 }, new[] { record.WellX, record.WellY, record.Iteration });
         Assert.Equal(Absorbance(1, 2, 405), record.MeasurementValue);
+
+        var continuous = Wavelengths(405, 450);
+        continuous.ContinuousMode = true;
+        Assert.True(rig.Runner.Execute(rig.Creator.CreateExecutableStep(continuous, Timer)));
+        Assert.Contains("MPA 1 0 0 1", rig.Reader.Received);
     }
 
     [Fact]
@@ -175,10 +180,10 @@ public class ProtocolStepJobTests
     }
 
     [Theory]
-    [InlineData(ShakeType.LinearOnTime, ShakeEndType.OnTimeAtEnd, ShakeSpeed.HighSpeed, "SHA 1000 200 100 15 5 1")]
-    [InlineData(ShakeType.LinearOnTime, ShakeEndType.OnTimeAtBeginning, ShakeSpeed.HighSpeed, "SHA 1000 200 100 15 5 2")]
-    [InlineData(ShakeType.LinearContinuous, ShakeEndType.OnTimeAtEnd, ShakeSpeed.MedSpeed, "SHA 1000 1000 0 3 11 2")]
-    [InlineData(ShakeType.LinearBackground, ShakeEndType.OnTimeAtEnd, ShakeSpeed.HighSpeed, "SHA 1000 200 100 1 20 0")]
+    [InlineData(ShakeType.LinearOnTime, ShakeEndType.OnTimeAtEnd, ShakeSpeed.HighSpeed, "SHA 1025 250 150 15 5 1")]
+    [InlineData(ShakeType.LinearOnTime, ShakeEndType.OnTimeAtBeginning, ShakeSpeed.HighSpeed, "SHA 1025 250 150 15 5 2")]
+    [InlineData(ShakeType.LinearContinuous, ShakeEndType.OnTimeAtEnd, ShakeSpeed.MedSpeed, "SHA 1025 1025 0 3 11 2")]
+    [InlineData(ShakeType.LinearBackground, ShakeEndType.OnTimeAtEnd, ShakeSpeed.HighSpeed, "SHA 1025 250 150 1 20 0")]
     public void ShakeStepSendsTheTimesModeAndSpeedOfItsType(ShakeType type, ShakeEndType end, ShakeSpeed speed, string expected)
     {
         var rig = Rig.Connected();
@@ -187,9 +192,9 @@ public class ProtocolStepJobTests
             ShakeType = type,
             ShakeEnd = end,
             Speed = speed,
-            ShakeDuration = TimeSpan.FromSeconds(10),
-            OnTime = TimeSpan.FromSeconds(2),
-            OffTime = TimeSpan.FromSeconds(1)
+            ShakeDuration = TimeSpan.FromSeconds(10.25),
+            OnTime = TimeSpan.FromSeconds(2.5),
+            OffTime = TimeSpan.FromSeconds(1.5)
         };
 
         Assert.True(rig.Runner.Execute(rig.Creator.CreateExecutableStep(shake, Timer)));
