@@ -62,8 +62,8 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
         /// <summary>
         /// Builds the start-up sequence in fixed order: version query, error acknowledge,
-        /// statistics and memory-pool reports, clock set to local time, status reporting on, then
-        /// start-up status and A/D converter reports.
+        /// temperature A/D offsets and start-up status reports, clock set to local time, status
+        /// reporting on, then power save and incubator temperature reports.
         /// </summary>
         public override Queue<IInstrumentCommand> Handshake()
         {
@@ -78,13 +78,13 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
             cmds.Enqueue(CreateEAKCommand());
 
-            var repStats = new CommandInformation {CommandType = CommandType.Reports};
-            var cmdRepStats = new InstrumentCommand(repStats, () => Instrument.SendCommand("REP 8"));
-            cmds.Enqueue(cmdRepStats);
+            var repTemperatureADOffsets = new CommandInformation {CommandType = CommandType.Reports};
+            var cmdRepTemperatureADOffsets = new InstrumentCommand(repTemperatureADOffsets, () => Instrument.SendCommand("REP " + (int)Reports.TemperatureADOffsetsAndLimits));
+            cmds.Enqueue(cmdRepTemperatureADOffsets);
 
-            var memPool = new CommandInformation {CommandType = CommandType.Reports};
-            var cmdMemPool = new InstrumentCommand(memPool, () => Instrument.SendCommand("REP 7"));
-            cmds.Enqueue(cmdMemPool);
+            var repStartupStatus = new CommandInformation {CommandType = CommandType.Reports};
+            var cmdRepStartupStatus = new InstrumentCommand(repStartupStatus, () => Instrument.SendCommand("REP " + (int)Reports.StartupStatus));
+            cmds.Enqueue(cmdRepStartupStatus);
 
             string cmdStringSetDateTime;
             CommandType cmdTypeSetDateTime;
@@ -100,18 +100,18 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             var cmdStatusReport = new InstrumentCommand(setStatusReportInfo, () => Instrument.SendCommand(cmdStringStatusReport));
             cmds.Enqueue(cmdStatusReport);
 
-            var repInstrumentStarup = new CommandInformation {CommandType = CommandType.Reports};
-            var cmdRepStartupStatus = new InstrumentCommand(repInstrumentStarup, () => Instrument.SendCommand("REP 21"));
-            cmds.Enqueue(cmdRepStartupStatus);
+            var repPowerSave = new CommandInformation {CommandType = CommandType.Reports};
+            var cmdRepPowerSave = new InstrumentCommand(repPowerSave, () => Instrument.SendCommand("REP " + (int)Reports.CurrentPowerSaveSetup));
+            cmds.Enqueue(cmdRepPowerSave);
 
-            var repADConverterInfo = new CommandInformation {CommandType = CommandType.Reports};
-            var cmdRepRepADConverterInfo = new InstrumentCommand(repADConverterInfo, () => Instrument.SendCommand("REP 17"));
-            cmds.Enqueue(cmdRepRepADConverterInfo);
+            var repIncubatorTemperature = new CommandInformation {CommandType = CommandType.Reports};
+            var cmdRepIncubatorTemperature = new InstrumentCommand(repIncubatorTemperature, () => Instrument.SendCommand("REP " + (int)Reports.CurrentIncubatorTemperature));
+            cmds.Enqueue(cmdRepIncubatorTemperature);
 
             // The optional handshake commands depend on state learned from earlier replies
             // (cuvette presence, incubator set temperature), so they are built only after the last
             // mandatory report has executed, not when the handshake queue is created.
-            cmdRepRepADConverterInfo.Executed += (s, e) => NextCommands.Enqueue(OptionalHandshakeCommands());
+            cmdRepIncubatorTemperature.Executed += (s, e) => NextCommands.Enqueue(OptionalHandshakeCommands());
 
             HandshakeInProgress = true;
             // The handshake is marked in progress before any command runs, so an error reply is

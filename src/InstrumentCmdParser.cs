@@ -745,7 +745,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
 		/// <summary>
-		/// Parses the response to REP 2 command.
+		/// Parses the response to REP 3 command.
 		/// It returns the actual temperature control values for heater and heat sink.
 		/// </summary>
 		public static void ParseResponseReportTemperatureControlParameters(string response, Dictionary<TemperatureElements, TemperatureRawData> temperatoryData, out TemperatureElements method, out HeatingElementParameter values)
@@ -772,7 +772,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 3 command.
+		/// Parses the response to REP 4 command.
 		/// It returns the current X/Y stepping and positioning offset values.
 		/// </summary>
 		public static void ParseResponseReportPositioningOffsets(string response, out float headStep, out float trackStep,
@@ -797,7 +797,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 4 command
+		/// Parses the response to REP 5 command
 		/// It returns the current AD converter offset and noise values.
 		/// </summary>
 		public static void ParseResponseReportADConverterInfo(string response, out long offset, 
@@ -828,7 +828,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 5 command.
+		/// Parses the response to REP 8 command.
 		/// It returns the current temperature AD converter calibration offset and temperature error limit.
 		/// </summary>
 		public static void ParseResponseReportTemperatureADOffsetsAndLimits(string response, out int offset1, out int offset2, out uint minTemp, out uint maxTemp, out int offsetLimit)
@@ -843,7 +843,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 6 command.
+		/// Parses the response to REP 9 command.
 		/// It returns the current memory pool usage values.
 		/// </summary>
 		public static void ParseResponseReportMemoryPoolUsage(string response, out List<ulong> values)
@@ -865,7 +865,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 7 command.
+		/// Parses the response to REP 10 command.
 		/// It returns the current statistic values.
 		/// </summary>
 		public static void ParseResponseReportStatistics(string response, out List<ulong> values)
@@ -887,7 +887,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 8 command.
+		/// Parses the response to REP 11 command.
 		/// It returns the current settle delay values.
 		/// </summary>
 		public static void ParseResponseReportSettleDelays(string response, out List<uint> values)
@@ -909,7 +909,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 9 command.
+		/// Parses the response to REP 16 command.
 		/// It returns the currently used grating constant values.
 		/// </summary>
 		public static void ParseResponseReportGratingConstants(string response, out List<float> values)
@@ -931,7 +931,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 10 command.
+		/// Parses the response to REP 17 command.
 		/// It returns the current incubator temperature in hundredths of a degree Celsius.
 		/// </summary>
 		public static void ParseResponseReportIncubatorTemperature(string response, out uint temperature)
@@ -942,7 +942,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 11 command.
+		/// Parses the response to REP 18 command.
 		/// It returns the maximum and minimum signal levels for plate and cuvette measurements and the full scale signal value.
 		/// </summary>
 		public static void ParseResponseReportSignalLevels(string response, out List<ulong> values)
@@ -963,7 +963,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		}
 
 		/// <summary>
-		/// Parses the response to REP 12 command.
+		/// Parses the response to REP 21 command.
 		/// It returns the current power setup.
 		/// </summary>
 		public static void ParseResponseReportCurrentPowerSaveSetup(string response, out PowerSaveMode mode, out uint delay)

@@ -5,7 +5,7 @@ using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Instrument;
 using Xunit;
 
-public class InstrumentJobTests
+public class InstrumentTests
 {
     [Theory]
     [InlineData("1510-0042", false)]

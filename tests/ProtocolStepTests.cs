@@ -8,7 +8,7 @@ using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.MultiskanGO.Instrument;
 using Xunit;
 
-public class ProtocolStepJobTests
+public class ProtocolStepTests
 {
     private const uint Timer = 1;
 
