@@ -223,11 +223,11 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 uint majorVersion;
                 uint minorVersion;
                 uint build;
-                string serialnUmber;
+                string serialNumber;
                 InstrumentCmdParser.ParseResponseGetVersion(response.ResponseString, out versionName, out majorVersion, out minorVersion, out build,
-                    out serialnUmber);
+                    out serialNumber);
                 MultiskanGOInstrument.Name = versionName;
-                MultiskanGOInstrument.SerialNumber = serialnUmber;
+                MultiskanGOInstrument.SerialNumber = serialNumber;
                 MultiskanGOInstrument.MajorVersion = majorVersion;
                 MultiskanGOInstrument.MinorVersion = minorVersion;
                 MultiskanGOInstrument.Build = build;
@@ -336,15 +336,15 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
                 if (reportResponseType == Reports.TemperatureADOffsetsAndLimits)
                 {
-                    int offset2, offset3;
+                    int range1Offset, range2Offset;
                     uint minSet, maxSet;
                     int offsetLimit;
-                    InstrumentCmdParser.ParseResponseReportTemperatureADOffsetsAndLimits(response.ResponseString, out offset2, out offset3, out minSet, out maxSet, out offsetLimit);
+                    InstrumentCmdParser.ParseResponseReportTemperatureADOffsetsAndLimits(response.ResponseString, out range1Offset, out range2Offset, out minSet, out maxSet, out offsetLimit);
                     // Convert.ToInt16 throws an OverflowException if a set limit exceeds 32767.
                     MultiskanGOInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.MinSetTemperature, Convert.ToInt16(minSet));
                     MultiskanGOInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.MaxSetTemperature, Convert.ToInt16(maxSet));
-                    MultiskanGOInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.Range1Offset, offset2);
-                    MultiskanGOInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.Range2Offset, offset3);
+                    MultiskanGOInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.Range1Offset, range1Offset);
+                    MultiskanGOInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.Range2Offset, range2Offset);
                     MultiskanGOInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.OffsetErrorLimit, offsetLimit);
                 }
 

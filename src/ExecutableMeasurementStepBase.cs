@@ -105,35 +105,35 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             if (response.CommandType == CommandType.Measure)
             {
                 double measValue;
-                uint beamValue, y, x, measIteration, wavelength;
+                uint refTime, y, x, measIteration, wavelength;
 
-                InstrumentCmdParser.ParseResponseMeasure(response.ResponseString, out measValue, out beamValue, out y, out x, out wavelength, out measIteration);
+                InstrumentCmdParser.ParseResponseMeasure(response.ResponseString, out measValue, out refTime, out y, out x, out wavelength, out measIteration);
 
-                IMeasurementData refMD = new Platform.Instrument.MeasurementData();
+                IMeasurementData measurementData = new Platform.Instrument.MeasurementData();
 
                 // Readings of 4.0 or more are marked as saturated.
-                refMD.Saturation = measValue >= 4.0;
-                refMD.ExcitationWavelength = (int)wavelength;
-                refMD.MeasurementValue = measValue;
-                refMD.RelativeMeasurementTime = (int)beamValue;
-                refMD.PlateId = CurrentPlateId;
-                refMD.StepID = DomainStep.Id;
+                measurementData.Saturation = measValue >= 4.0;
+                measurementData.ExcitationWavelength = (int)wavelength;
+                measurementData.MeasurementValue = measValue;
+                measurementData.RelativeMeasurementTime = (int)refTime;
+                measurementData.PlateId = CurrentPlateId;
+                measurementData.StepID = DomainStep.Id;
 
                 uint wellX, wellY, wellPointX, wellPointY;
                 GetWellAndWellPoint(x, y, out wellX, out wellY, out wellPointX, out wellPointY);
-                refMD.WellX = (int)wellX;
-                refMD.WellY = (int)wellY;
-                refMD.WellPointX = (int)wellPointX;
-                refMD.WellPointY = (int)wellPointY;
+                measurementData.WellX = (int)wellX;
+                measurementData.WellY = (int)wellY;
+                measurementData.WellPointX = (int)wellPointX;
+                measurementData.WellPointY = (int)wellPointY;
 
                 // A device iteration of zero means none was reported, so the step's own iteration
                 // is used.
                 if (measIteration != 0)
-                    refMD.Iteration = (int)measIteration;
+                    measurementData.Iteration = (int)measIteration;
                 else
-                    refMD.Iteration = (int)Iteration;
+                    measurementData.Iteration = (int)Iteration;
 
-                response.MeasurementData = refMD;
+                response.MeasurementData = measurementData;
             }
 
             return true;

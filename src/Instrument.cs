@@ -174,9 +174,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
       // The same PowerSave object is handed over, not a copy, so later changes through
       // SetPowerSave can show up in the described instrument.
-      ExtraInstrumentSettings e = new ExtraInstrumentSettings();
-      e.PowerSave = this._powerSave;
-      e.PowerSaveSet = true;
+      ExtraInstrumentSettings extraSettings = new ExtraInstrumentSettings();
+      extraSettings.PowerSave = this._powerSave;
+      extraSettings.PowerSaveSet = true;
 
       // The cuvette module is added last and only when the serial number marked one, after the
       // reader, incubator and optical modules.
@@ -189,7 +189,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         modules.Add(module);
       }
 
-      instrument.UpdateExtraSettings(e);
+      instrument.UpdateExtraSettings(extraSettings);
 
       instrument.IncubatorSetTemperature = this.IncubatorSetTemperature;
 

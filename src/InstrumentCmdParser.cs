@@ -748,13 +748,13 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		/// Parses the response to REP 3 command.
 		/// It returns the actual temperature control values for heater and heat sink.
 		/// </summary>
-		public static void ParseResponseReportTemperatureControlParameters(string response, Dictionary<TemperatureElements, TemperatureRawData> temperatoryData, out TemperatureElements method, out HeatingElementParameter values)
+		public static void ParseResponseReportTemperatureControlParameters(string response, Dictionary<TemperatureElements, TemperatureRawData> temperatureData, out TemperatureElements element, out HeatingElementParameter values)
 		{
 			string[] parameters = response.Trim().Split(SEPARATOR_PARMS);
 
 			// Token 2 selects the heating element by its TemperatureElements ordinal. Tokens 3 to
 			// 5 are hundredths, so for example "150" becomes 1.5.
-			method = (TemperatureElements)Convert.ToInt16(parameters[2]);
+			element = (TemperatureElements)Convert.ToInt16(parameters[2]);
 			values = new HeatingElementParameter()
 			{
 				Offset = InstrumentCmdParser.StringToFloat(parameters[3]) / 100,
@@ -766,7 +766,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 			TemperatureRawData rawTemp;
 			// Without a raw reading for this element, Temperature is left at its default. Raw
 			// readings are in tenths of a degree, so 372 becomes 37.2.
-			temperatoryData.TryGetValue(method, out rawTemp);
+			temperatureData.TryGetValue(element, out rawTemp);
 			if (rawTemp != null)
 				values.Temperature = rawTemp.Temperature / 10f;
 		}

@@ -271,7 +271,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                             dictionary = new Dictionary<string, string>();
                             section = new ReportSection();
 
-                            HeatingElementParameter data_ = parameter.Value;
+                            HeatingElementParameter heatingElementParameter = parameter.Value;
                             switch (parameter.Key)
                             {
                                 case InstrumentCmdParser.TemperatureElements.BottomFront:
@@ -284,16 +284,16 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                                     // one element's dictionary.
                                     dictionary.Add(resourceManager.GetString(parameter.Key.ToString()) +
                                                    Resources.MultiskanGO_Instrument.REP_TemperatureControlParamsOffset,
-                                                   data_.Offset.ToString());
+                                                   heatingElementParameter.Offset.ToString());
                                     dictionary.Add(resourceManager.GetString(parameter.Key.ToString()) +
                                                    Resources.MultiskanGO_Instrument.REP_TemperatureControlParamsSlope,
-                                                   data_.Slope.ToString());
+                                                   heatingElementParameter.Slope.ToString());
                                     dictionary.Add(resourceManager.GetString(parameter.Key.ToString()) +
                                                    Resources.MultiskanGO_Instrument.REP_TemperatureControlParamsSlopeStart,
-                                                   data_.SlopeStart.ToString());
+                                                   heatingElementParameter.SlopeStart.ToString());
                                     dictionary.Add(resourceManager.GetString(parameter.Key.ToString()) +
                                                    Resources.MultiskanGO_Instrument.REP_TemperatureControlParamsSetDate,
-                                                   data_.LastChange.ToString());
+                                                   heatingElementParameter.LastChange.ToString());
                                     break;
                             }
                            // The blank row acts as a visual spacer between elements. A second Add
@@ -533,50 +533,50 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         {
             _startupChecks.Clear();
         }
-        public void AddMemoryUsage(InstrumentCmdParser.MemoryUsage method, ulong value)
+        public void AddMemoryUsage(InstrumentCmdParser.MemoryUsage item, ulong value)
         {
-            _memoryUsage[method] = value;
+            _memoryUsage[item] = value;
         }
         public void ClearMemoryUsages()
         {
             _memoryUsage.Clear();
         }
-        public void AddStatisticsReport(InstrumentCmdParser.StatisticsReport method, ulong value)
+        public void AddStatisticsReport(InstrumentCmdParser.StatisticsReport item, ulong value)
         {
-            _statisticsReport[method] = value;
+            _statisticsReport[item] = value;
         }
         public void ClearStatisticsReport()
         {
             _statisticsReport.Clear();
         }
         
-        public void AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements method, TemperatureRawData value)
+        public void AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements element, TemperatureRawData value)
         {
-            _temperatureDataElements[method] = value;
+            _temperatureDataElements[element] = value;
         }
         public void ClearTemperatureDataElements()
         {
             _temperatureDataElements.Clear();
         }
-        public void AddTemperatureControlParameter(InstrumentCmdParser.TemperatureElements method, HeatingElementParameter value)
+        public void AddTemperatureControlParameter(InstrumentCmdParser.TemperatureElements element, HeatingElementParameter value)
         {
-            _temperatureControlParameters[method] = value;
+            _temperatureControlParameters[element] = value;
         }
         public void ClearTemperatureControlParameters()
         {
             _temperatureControlParameters.Clear();
         }
-        public void AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits method, int value)
+        public void AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits item, int value)
         {
-            _temperatureADOffsetsLimits[method] = value;
+            _temperatureADOffsetsLimits[item] = value;
         }
         public void ClearTemperatureADOffsetsLimits()
         {
             _temperatureADOffsetsLimits.Clear();
         }
-        public void AddSettleDelay(InstrumentCmdParser.SettleDelays method, UInt32 value)
+        public void AddSettleDelay(InstrumentCmdParser.SettleDelays item, UInt32 value)
         {
-            _settleDelays[method] = value;
+            _settleDelays[item] = value;
         }
         public void ClearSettleDelays()
         {
@@ -609,17 +609,17 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         {
             _adConverterInfo = new ADConverterInfo();
         }
-        public void AddGratingConstant(InstrumentCmdParser.GratingConstants method, float value)
+        public void AddGratingConstant(InstrumentCmdParser.GratingConstants item, float value)
         {
-            _gratingConstants[method] = value;
+            _gratingConstants[item] = value;
         }
         public void ClearGratingConstants()
         {
             _gratingConstants.Clear();
         }
-        public void AddSignalLevel(InstrumentCmdParser.SignalLevels method, ulong value)
+        public void AddSignalLevel(InstrumentCmdParser.SignalLevels item, ulong value)
         {
-            _signalLevels[method] = value;
+            _signalLevels[item] = value;
         }
         public void ClearSignalLevels()
         {

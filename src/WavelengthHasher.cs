@@ -34,19 +34,19 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             _wavelengths = new List<Tuple<int, int>>();
             _spectrums = new List<Tuple<int, int, int, int>>();
 
-            var mws = protocol
+            var multiWavelengthSteps = protocol
                 .ProtocolSteps
                 .Where(s => s.Type == StepType.PhotometricMeasurement)
                 .Select(s => s as PhotometricMultiWavelengthMeasurementStep)
                 .ToList();
 
-            var ss = protocol
+            var spectrumSteps = protocol
                 .ProtocolSteps
                 .Where(s => s.Type == StepType.PhotometricSpectrumMeasurement)
                 .Select(s => s as PhotometricSpectrumMeasurementStep)
                 .ToList();
 
-            mws.ForEach(s =>
+            multiWavelengthSteps.ForEach(s =>
             {
                 // Continuous mode is stored as 1, otherwise 0, so the same wavelength in both
                 // modes counts twice.
@@ -60,7 +60,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 });
             });
 
-            ss.ForEach(s =>
+            spectrumSteps.ForEach(s =>
             {
                 var speed = s.ContinuousMode ? 1 : 0;
                 // Start, end and step size must all have values, or Value throws.
