@@ -42,11 +42,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             {
                 foreach (var cmdInfo in commands)
                 {
-                    var tmpCmdInfo = cmdInfo;
-                    // The lambda captures the per-iteration copy so each command sends its own
-                    // string; the copy keeps this independent of how the foreach variable is
-                    // captured.
-                    var cmd = new InstrumentCommand(tmpCmdInfo, () => Instrument.SendCommand(tmpCmdInfo.CommandString));
+                    var cmd = new InstrumentCommand(cmdInfo, () => Instrument.SendCommand(cmdInfo.CommandString));
                     commandsQueue.Enqueue(cmd);
                 }
             }
@@ -56,8 +52,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
         public override IInstrumentCommand Map(ICommandInformation cmdInfo)
         {
-            var instrumentCmd = new InstrumentCommand(cmdInfo, () => Instrument.SendCommand(cmdInfo.CommandString));
-            return instrumentCmd;
+            return new InstrumentCommand(cmdInfo, () => Instrument.SendCommand(cmdInfo.CommandString));
         }
 
         /// <summary>
@@ -148,7 +143,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             if (MultiskanGOInstrument.IncubatorSetTemperature != int.MinValue)
             {
                 string temperatureCmdString;
-                InstrumentCmdParser.ParseCmdSetTemperature((uint)Convert.ToUInt16(MultiskanGOInstrument.IncubatorSetTemperature),false, TEMPERATURE_MONITORING_INTERVAL, out commandType, out temperatureCmdString);
+                InstrumentCmdParser.ParseCmdSetTemperature(Convert.ToUInt16(MultiskanGOInstrument.IncubatorSetTemperature),false, TEMPERATURE_MONITORING_INTERVAL, out commandType, out temperatureCmdString);
                 var temperatrueCmdInfo = new CommandInformation {CommandType = commandType};
                 var temperatureCmd = new InstrumentCommand(temperatrueCmdInfo, () => Instrument.SendCommand(temperatureCmdString));
                 cmds.Enqueue(temperatureCmd);
@@ -328,10 +323,10 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                     // SetStartupCheck below.
                     if (checkItem!= StartupStatusReportItem.Undefined)
                     {
-                        MultiskanGOInstrument.ReportGenerator.AddStartupCheck(checkItem, (CheckStatus) (int) checkStatus);
+                        MultiskanGOInstrument.ReportGenerator.AddStartupCheck(checkItem, (CheckStatus)checkStatus);
                     }
 
-                    MultiskanGOInstrument.SetStartupCheck((int)checkItem, (CheckStatus)(int) checkStatus );
+                    MultiskanGOInstrument.SetStartupCheck((int)checkItem, (CheckStatus)checkStatus);
                 }
 
                 if (reportResponseType == Reports.TemperatureADOffsetsAndLimits)
@@ -464,7 +459,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 // element each value is stored under.
                 var valueBottomFront = new TemperatureRawData
                 {
-                    Temperature = (float)resultFirstMeasurement,
+                    Temperature = resultFirstMeasurement,
                     TemperatureBelowRange = resultFirstMeasurementBelowRange,
                     TemperatureOverRange = resultFirstMeasurementOverRange
                 };
@@ -472,7 +467,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
                 var valueBottomRear = new TemperatureRawData
                 {
-                    Temperature = (float)resultSecondMeasurement,
+                    Temperature = resultSecondMeasurement,
                     TemperatureBelowRange = resultSecondMeasurementBelowRange,
                     TemperatureOverRange = resultSecondMeasurementOverRange
                 };
@@ -480,7 +475,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
                 var valueTopRear = new TemperatureRawData
                 {
-                    Temperature = (float)resultThirdMeasurement,
+                    Temperature = resultThirdMeasurement,
                     TemperatureBelowRange = resultThirdMeasurementBelowRange,
                     TemperatureOverRange = resultThirdMeasurementOverRange
                 };
@@ -488,7 +483,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
                 var valueTopFront = new TemperatureRawData
                 {
-                    Temperature = (float)resultFourthMeasurement,
+                    Temperature = resultFourthMeasurement,
                     TemperatureBelowRange = resultFourthMeasurementBelowRange,
                     TemperatureOverRange = resultFourthMeasurementOverRange
                 };
@@ -496,7 +491,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
                 var valueCuvetteStation = new TemperatureRawData
                 {
-                    Temperature = (float)resultFifthMeasurement,
+                    Temperature = resultFifthMeasurement,
                     TemperatureBelowRange = resultFifthMeasurementBelowRange,
                     TemperatureOverRange = resultFifthMeasurementOverRange
                 };
@@ -504,7 +499,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
                 var valueInstrumentInternal = new TemperatureRawData
                 {
-                    Temperature = (float)resultSixthMeasurement,
+                    Temperature = resultSixthMeasurement,
                     TemperatureBelowRange = resultSixthMeasurementBelowRange,
                     TemperatureOverRange = resultSixthMeasurementOverRange
                 };
@@ -515,8 +510,8 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 float cuvetteTemp;
                 InstrumentCmdParser.ParseResponseTemperatureAverages(response, out incubatorTemp, out cuvetteTemp);
                 // Averages arrive in tenths of a degree. For example, 372 becomes 37.2.
-                resultResponse.IncubatorTemperature = Math.Round(Convert.ToDouble(incubatorTemp / 10.0), 1);
-                resultResponse.CuvetteTemperature = Math.Round(Convert.ToDouble(cuvetteTemp / 10.0), 1);
+                resultResponse.IncubatorTemperature = Math.Round(incubatorTemp / 10.0, 1);
+                resultResponse.CuvetteTemperature = Math.Round(cuvetteTemp / 10.0, 1);
 
                 if (Instrument.IsTemperatureLoggingRequired && resultResponse.RunLogData != null)
                 {
@@ -625,7 +620,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                         // Keeps the object returned by GetInstrument in step with the value just
                         // set.
                         MultiskanGOInstrument.GetInstrument().IncubatorSetTemperature = MultiskanGOInstrument.IncubatorSetTemperature;
-                        InstrumentCmdParser.ParseCmdSetTemperature((uint)Convert.ToUInt16(MultiskanGOInstrument.IncubatorSetTemperature), false, TEMPERATURE_MONITORING_INTERVAL, out commandType, out cmdString);
+                        InstrumentCmdParser.ParseCmdSetTemperature(Convert.ToUInt16(MultiskanGOInstrument.IncubatorSetTemperature), false, TEMPERATURE_MONITORING_INTERVAL, out commandType, out cmdString);
                         break;
                     }
 

@@ -128,8 +128,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             get
             {
                 // The group interval is given in units of 10ms, so the specified interval is divided by 10.
-                ulong result = (ulong)((DomainStep as MeasurementStep).GroupInterval.Value.TotalMilliseconds / 10);
-                return result;
+                return (ulong)((DomainStep as MeasurementStep).GroupInterval.Value.TotalMilliseconds / 10);
             }
         }
 

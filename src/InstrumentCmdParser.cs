@@ -857,7 +857,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
 			while (enumerator.MoveNext())
 			{
-				string item = enumerator.Current as string;
+				string item = enumerator.Current;
 				tempValues.Add(Convert.ToUInt64(item));
 			}
 
@@ -879,7 +879,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
 			while (enumerator.MoveNext())
 			{
-				string item = enumerator.Current as string;
+				string item = enumerator.Current;
 				tempValues.Add(Convert.ToUInt64(item));
 			}
 
@@ -899,7 +899,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
 			while (enumerator.MoveNext())
 			{
-				string item = enumerator.Current as string;
+				string item = enumerator.Current;
 				// Each delay must fit in 16 bits, otherwise an OverflowException is thrown. The
 				// SettleDelays enum gives the order.
 				tempValues.Add(Convert.ToUInt16(item));
@@ -921,7 +921,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
 			while (enumerator.MoveNext())
 			{
-				string item = enumerator.Current as string;
+				string item = enumerator.Current;
 				// Grating constants are parsed with a dot as the decimal separator. The
 				// GratingConstants enum gives the order.
 				tempValues.Add(StringToFloat(item));
@@ -954,7 +954,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
 			while (enumerator.MoveNext())
 			{
-				string item = enumerator.Current as string;
+				string item = enumerator.Current;
 				// Entries follow the SignalLevels order, with full scale last.
 				tempValues.Add(Convert.ToUInt64(item));
 			}

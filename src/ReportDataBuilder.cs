@@ -331,9 +331,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                             // Set-point limits are also stored in tenths of a degree and shown
                             // with one decimal place, so 450 is displayed as "45.0".
                             dictionary.Add(Resources.MultiskanGO_Instrument.REP_TemperatureControlParamsMinTemperature,
-                                           (Convert.ToDouble(limits[InstrumentCmdParser.TemperatureADOffsetsLimits.MinSetTemperature])/10.0).ToString("f1"));
+                                           (limits[InstrumentCmdParser.TemperatureADOffsetsLimits.MinSetTemperature]/10.0).ToString("f1"));
                             dictionary.Add(Resources.MultiskanGO_Instrument.REP_TemperatureControlParamsMaxTemperature,
-                                           (Convert.ToDouble(limits[InstrumentCmdParser.TemperatureADOffsetsLimits.MaxSetTemperature])/10.0).ToString("f1"));
+                                           (limits[InstrumentCmdParser.TemperatureADOffsetsLimits.MaxSetTemperature]/10.0).ToString("f1"));
 
                             section.Data = dictionary;
                             data.Sections.Add(section);
@@ -448,7 +448,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                                 // 32768 with FullScale 65536 gives 50. If FullScale was never
                                 // added, maxLevel stays 0 and the division yields Infinity or NaN
                                 // rather than throwing, because the operands are doubles.
-                                double percent = (double)signalLevel.Value/(double)maxLevel*100.0;
+                                double percent = (double)signalLevel.Value/maxLevel*100.0;
                                 // The same rule applies: every SignalLevels member except
                                 // FullScale needs a distinct resource string.
                                 dictionary.Add(resourceManager.GetString(signalLevel.Key.ToString()),
