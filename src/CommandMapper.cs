@@ -436,7 +436,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             var resultResponse = CreateResponse(response, commandType, isInformationOnly, hasData, isExecuting, isExecuted, isError, isWarning, (int) statusCode);
 
             // Temperature parsing BEGIN
-            if (commandType == CommandType.GetTemperatures && response.Trim().Split(' ').Length == 7)
+            if (commandType == CommandType.GetTemperatures && response.Trim().Split(SEPARATOR_PARMS).Length == 7)
             {
                 uint resultFirstMeasurement, resultSecondMeasurement, resultThirdMeasurement, resultFourthMeasurement, resultFifthMeasurement,
                     resultSixthMeasurement;

@@ -166,9 +166,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             CommandType commandType;
             string commandString;
 
-            // The device argument is the literal 0 rather than a device type field, unlike the
-            // other measurement steps.
-            InstrumentCmdParser.ParseCmdMeasure(0, out commandType, out commandString);
+            InstrumentCmdParser.ParseCmdMeasure((uint)MeasurementDevice.Plate, out commandType, out commandString);
 
             return new CommandInformation { CommandType = commandType, CommandString = commandString };
         }

@@ -1364,9 +1364,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 		public static void ParseCmdSetPowerSaveSetup(PowerSave powerSaveSetup, out CommandType commandType, out string commandString)
 		{
 			commandType = CommandType.PowerParameter;
-			// The PAR command carries a fixed first argument of 5 ahead of the mode number and the
-			// UI delay.
-			commandString = String.Format("{0} {1} {2} {3}", CommandTypeToString(commandType), 5, (int)powerSaveSetup.Mode, powerSaveSetup.UiDelay);
+			// The PAR command names the power save parameter ahead of the mode number and the UI
+			// delay.
+			commandString = String.Format("{0} {1} {2} {3}", CommandTypeToString(commandType), (int)NonVolativeParameters.PowerSaveSetup, (int)powerSaveSetup.Mode, powerSaveSetup.UiDelay);
 		}
 
 		private static void ParseTemperature(string temperatureString, out uint temperature, out bool belowRange, out bool overRange)
