@@ -143,12 +143,12 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 if (IsContinuosMode)
                 {
                     measurementMode = MeasurementMode.PlatewiseFastMode;
-                    samplingTime = MultiskanGOSamplingTime.Measurement250;
+                    samplingTime = MultiskanGOSamplingTime.FastMeasurement;
                 }
                 else
                 {
                     measurementMode = MeasurementMode.PlatewisePrecisionMode;
-                    samplingTime = MultiskanGOSamplingTime.Measurement1000;
+                    samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
                 }
             }
             else
@@ -159,11 +159,11 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 if (IsContinuosMode)
                 {
                     measurementMode = MeasurementMode.WellwiseFastMode;
-                    samplingTime = MultiskanGOSamplingTime.Measurement250;
+                    samplingTime = MultiskanGOSamplingTime.FastMeasurement;
                 }
                 else
                 {
-                    samplingTime = MultiskanGOSamplingTime.Measurement1000;
+                    samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
                 }
             }
             

@@ -38,12 +38,12 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             if (IsContinuosMode)
             {
                 measurementMode = MeasurementMode.WellwiseFastMode;
-                samplingTime = MultiskanGOSamplingTime.MST18ms;
+                samplingTime = MultiskanGOSamplingTime.FastMeasurement;
             }
             else
             {
                 measurementMode = MeasurementMode.WellwisePrecisionMode;
-                samplingTime = MultiskanGOSamplingTime.MST300ms;
+                samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
             }
             InstrumentCmdParser.ParseCmdSetMeasureParameters(KineticLoopCount, KineticInterval, samplingTime, measurementMode, out commandType, out commandString);
             return new CommandInformation { CommandType = commandType, CommandString = commandString };

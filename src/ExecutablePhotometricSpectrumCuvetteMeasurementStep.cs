@@ -40,8 +40,8 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Continuous mode trades accuracy for speed, using the fast wellwise mode with 18 ms
-        /// sampling; otherwise precision mode with 300 ms sampling.
+        /// Continuous mode trades accuracy for speed, using the fast wellwise mode with fast
+        /// sampling; otherwise precision mode with precision sampling.
         /// </summary>
         protected ICommandInformation CreateSetMeasurementParametersCmd()
         {
@@ -52,12 +52,12 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             if (IsContinuosMode)
             {
                 measurementMode = MeasurementMode.WellwiseFastMode;
-                samplingTime = MultiskanGOSamplingTime.MST18ms;
+                samplingTime = MultiskanGOSamplingTime.FastMeasurement;
             }
             else
             {
                 measurementMode = MeasurementMode.WellwisePrecisionMode;
-                samplingTime = MultiskanGOSamplingTime.MST300ms;
+                samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
             }
             InstrumentCmdParser.ParseCmdSetMeasureParameters(KineticLoopCount, KineticInterval, samplingTime, measurementMode, out commandType, out commandString);
             return new CommandInformation { CommandType = commandType, CommandString = commandString };

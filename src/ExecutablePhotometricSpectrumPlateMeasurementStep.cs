@@ -116,16 +116,16 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             MultiskanGOSamplingTime samplingTime;
 
             // A spectrum is always read wellwise, so each well gets its full scan; continuous mode
-            // only chooses fast mode with 250 or precision mode with 1000.
+            // only chooses fast mode with fast sampling or precision mode with precision sampling.
             if (IsContinuosMode)
             {
                 measurementMode = MeasurementMode.WellwiseFastMode;
-                samplingTime = MultiskanGOSamplingTime.Measurement250;
+                samplingTime = MultiskanGOSamplingTime.FastMeasurement;
             }
             else
             {
                 measurementMode = MeasurementMode.WellwisePrecisionMode;
-                samplingTime = MultiskanGOSamplingTime.Measurement1000;
+                samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
             }
 
             InstrumentCmdParser.ParseCmdSetMeasureParameters(KineticLoopCount, 

@@ -75,24 +75,24 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             MeasurementMode mode;
             MultiskanGOSamplingTime samplingTime;
             // Only single-wavelength runs can use platewise modes. Continuous mode trades
-            // precision for the 15 ms fast sampling.
+            // precision for the fast sampling.
             if (IsSingleWavelengthMeasurement)
             {
                 if (IsContinuosMode)
                 {
                     mode = MeasurementMode.PlatewiseFastMode;
-                    samplingTime = MultiskanGOSamplingTime.SPEED_15ms;
+                    samplingTime = MultiskanGOSamplingTime.FastMeasurement;
                 }
                 else
                 {
                     mode = MeasurementMode.PlatewisePrecisionMode;
-                    samplingTime = MultiskanGOSamplingTime.PRECISION_300ms;
+                    samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
                 }
             }
             else
             {
                 mode = MeasurementMode.WellwisePrecisionMode;
-                samplingTime = MultiskanGOSamplingTime.PRECISION_300ms;
+                samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
             }
 
             // Kinetic loop count and interval come from the base class; the blank factories always

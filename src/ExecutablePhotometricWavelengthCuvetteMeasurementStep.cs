@@ -110,27 +110,27 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             MultiskanGOSamplingTime samplingTime;
 
             // One wavelength allows a platewise read; with several wavelengths the cuvette always
-            // uses wellwise precision mode at the 1000 sampling time, whatever the continuous
+            // uses wellwise precision mode at the precision sampling time, whatever the continuous
             // setting.
             if (IsSingleWavelengthMeasurement)
             {
-                // Continuous mode trades precision for speed: fast mode with the 250 sampling time
-                // instead of precision mode with 1000.
+                // Continuous mode trades precision for speed: fast mode with the fast sampling time
+                // instead of precision mode with the precision one.
                 if (IsContinuosMode)
                 {
                     measurementMode = MeasurementMode.PlatewiseFastMode;
-                    samplingTime = MultiskanGOSamplingTime.Measurement250;
+                    samplingTime = MultiskanGOSamplingTime.FastMeasurement;
                 }
                 else
                 {
                     measurementMode = MeasurementMode.PlatewisePrecisionMode;
-                    samplingTime = MultiskanGOSamplingTime.Measurement1000;
+                    samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
                 }
             }
             else
             {
                 measurementMode = MeasurementMode.WellwisePrecisionMode;
-                samplingTime = MultiskanGOSamplingTime.Measurement1000;
+                samplingTime = MultiskanGOSamplingTime.PrecisionMeasurement;
             }
 
             InstrumentCmdParser.ParseCmdSetMeasureParameters(KineticLoopCount, KineticInterval, samplingTime, measurementMode, out commandType, out commandString);

@@ -26,23 +26,23 @@ public class InstrumentCmdParserTests
     [Fact]
     public void KineticCountMustLieBetweenOneAndOneThousand()
     {
-        InstrumentCmdParser.ParseCmdSetMeasureParameters(1, 0, MultiskanGOSamplingTime.Measurement1000, MeasurementMode.WellwisePrecisionMode, out _, out string first);
-        InstrumentCmdParser.ParseCmdSetMeasureParameters(1000, 0, MultiskanGOSamplingTime.Measurement1000, MeasurementMode.WellwisePrecisionMode, out _, out string last);
+        InstrumentCmdParser.ParseCmdSetMeasureParameters(1, 0, MultiskanGOSamplingTime.PrecisionMeasurement, MeasurementMode.WellwisePrecisionMode, out _, out string first);
+        InstrumentCmdParser.ParseCmdSetMeasureParameters(1000, 0, MultiskanGOSamplingTime.PrecisionMeasurement, MeasurementMode.WellwisePrecisionMode, out _, out string last);
 
         Assert.Equal("MPA 1 0 1 0", first);
         Assert.Equal("MPA 1000 0 1 0", last);
-        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(0, 0, MultiskanGOSamplingTime.Measurement1000, MeasurementMode.WellwisePrecisionMode, out _, out _));
-        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(1001, 0, MultiskanGOSamplingTime.Measurement1000, MeasurementMode.WellwisePrecisionMode, out _, out _));
+        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(0, 0, MultiskanGOSamplingTime.PrecisionMeasurement, MeasurementMode.WellwisePrecisionMode, out _, out _));
+        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(1001, 0, MultiskanGOSamplingTime.PrecisionMeasurement, MeasurementMode.WellwisePrecisionMode, out _, out _));
     }
 
     [Fact]
     public void FastModesRequireTheFastSamplingTime()
     {
-        InstrumentCmdParser.ParseCmdSetMeasureParameters(3, 500, MultiskanGOSamplingTime.Measurement250, MeasurementMode.PlatewiseFastMode, out _, out string fast);
+        InstrumentCmdParser.ParseCmdSetMeasureParameters(3, 500, MultiskanGOSamplingTime.FastMeasurement, MeasurementMode.PlatewiseFastMode, out _, out string fast);
 
         Assert.Equal("MPA 3 500 0 3", fast);
-        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(1, 0, MultiskanGOSamplingTime.MST300ms, MeasurementMode.WellwiseFastMode, out _, out _));
-        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(1, 0, MultiskanGOSamplingTime.Measurement1000, MeasurementMode.PlatewiseFastMode, out _, out _));
+        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(1, 0, MultiskanGOSamplingTime.PrecisionMeasurement, MeasurementMode.WellwiseFastMode, out _, out _));
+        Assert.Throws<CommandParsingException>(() => InstrumentCmdParser.ParseCmdSetMeasureParameters(1, 0, MultiskanGOSamplingTime.PrecisionMeasurement, MeasurementMode.PlatewiseFastMode, out _, out _));
     }
 
     [Fact]
