@@ -126,9 +126,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates SMP or SPR instructions into a protocol to execute on device.
+        /// Creates MPA instructions into a protocol to execute on device.
         /// </summary>
-        /// <returns>SMP or SPR instruction sequences to return.</returns>
+        /// <returns>MPA instruction sequences to return.</returns>
         protected ICommandInformation CreateSetMeasurementParametersCmd()
         {
             CommandType commandType;
@@ -177,15 +177,15 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates a SPE instruction to be sent on execute Instrument Driver for Photometric Plate Measurement Step.
+        /// Creates a FIL instruction to be sent on execute Instrument Driver for Photometric Plate Measurement Step.
         /// </summary>
-        /// <returns>The SPE instruction to be returned from instrument driver.</returns>
+        /// <returns>The FIL instruction to be returned from instrument driver.</returns>
         protected ICommandInformation CreateWavelengthSelectionCmd()
         {
             CommandType commandType;
             string commandString;
 
-            // False means the SPE command would exceed SingleCmdMaxLength; the step fails instead
+            // False means the FIL command would exceed SingleCmdMaxLength; the step fails instead
             // of sending a cut-off wavelength list.
             if (!InstrumentCmdParser.ParseCmdSelectPhotometricWavelengths(Wavelengths, SingleCmdMaxLength, out commandType, out commandString))
             {

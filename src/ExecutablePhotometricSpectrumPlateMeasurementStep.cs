@@ -91,7 +91,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         /// <returns>Command sequence list to be returned from instrument driver.</returns>
         protected override IEnumerable<ICommandInformation> CreateCommands()
         {
-            // Same order as the wavelength plate step, with a spectrum selection (SESD) in place
+            // Same order as the wavelength plate step, with a spectrum selection (FIL) in place
             // of the discrete wavelength list.
             List<ICommandInformation> commands = new List<ICommandInformation>
             {
@@ -105,9 +105,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates SMP or SPR instructions into a protocol to execute on device.
+        /// Creates MPA instructions into a protocol to execute on device.
         /// </summary>
-        /// <returns>SMP or SPR instruction sequences to return.</returns>
+        /// <returns>MPA instruction sequences to return.</returns>
         protected ICommandInformation CreateSetMeasurementParametersCmd()
         {
             CommandType commandType;
@@ -138,9 +138,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates a SESD instruction to be sent during executing Instrument Driver for Photometric Spectrum Plate Measurement Step.
+        /// Creates a FIL instruction to be sent during executing Instrument Driver for Photometric Spectrum Plate Measurement Step.
         /// </summary>
-        /// <returns>The SESD instruction to be returned from instrument driver.</returns>
+        /// <returns>The FIL instruction to be returned from instrument driver.</returns>
         protected ICommandInformation CreateWavelengthSelectionCmd()
         {
             CommandType commandType;

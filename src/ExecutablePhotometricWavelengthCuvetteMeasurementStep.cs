@@ -45,7 +45,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 var photometricMultiWavelengthMeasurementStep = DomainStep as PhotometricMultiWavelengthMeasurementStep;
                 List<uint> result = new List<uint>();
                 // Each wavelength is cast to uint, so the order of the result follows the order
-                // GetWavelengths returns, which is the order sent in the SPE command.
+                // GetWavelengths returns, which is the order sent in the FIL command.
                 foreach (PhotometricWavelength wavelength in photometricMultiWavelengthMeasurementStep.GetWavelengths())
                 {
                     result.Add((uint)wavelength.Wavelength);
@@ -99,9 +99,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates a SMP or SPR instruction to be sent during executing Instrument Driver for Photometric Wavelength Cuvette Measurement Step.
+        /// Creates an MPA instruction to be sent during executing Instrument Driver for Photometric Wavelength Cuvette Measurement Step.
         /// </summary>
-        /// <returns>The SMP or SPR instruction to be returned from instrument driver.</returns>
+        /// <returns>The MPA instruction to be returned from instrument driver.</returns>
         protected ICommandInformation CreateSetMeasurementParametersCmd()
         {
             CommandType commandType;
@@ -139,9 +139,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates a SPE instruction to be sent during executing Instrument Driver for Photometric Wavelength Cuvette Measurement Step.
+        /// Creates a FIL instruction to be sent during executing Instrument Driver for Photometric Wavelength Cuvette Measurement Step.
         /// </summary>
-        /// <returns>The SPE instruction to be returned from instrument driver.</returns>
+        /// <returns>The FIL instruction to be returned from instrument driver.</returns>
         protected ICommandInformation CreateWavelengthSelectionCmd()
         {
             CommandType commandType;

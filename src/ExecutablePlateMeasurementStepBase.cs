@@ -133,9 +133,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates SPD instructions into a protocol to execute on device.
+        /// Creates PLA instructions into a protocol to execute on device.
         /// </summary>
-        /// <returns>SPD instruction sequences to return.</returns>
+        /// <returns>PLA instruction sequences to return.</returns>
         protected ICommandInformation CreateDefinePlateCmd()
         {
             CommandType commandType;

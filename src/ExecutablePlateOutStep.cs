@@ -21,12 +21,12 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates POT instructions into a protocol to execute on device.
+        /// Creates POU instructions into a protocol to execute on device.
         /// </summary>
         /// <returns>Command sequence to return.</returns>
         protected override IEnumerable<ICommandInformation> CreateCommands()
         {
-            // A plate-out step sends exactly one command, POT.
+            // A plate-out step sends exactly one command, POU.
             List<ICommandInformation> commands = new List<ICommandInformation>
             {
                 CreatePlateOutCmd()
@@ -35,14 +35,14 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates the POT instructions to use later when an Instrument Driver instance is handling that specific step.
+        /// Creates the POU instructions to use later when an Instrument Driver instance is handling that specific step.
         /// </summary>
-        /// <returns>POT instruction.</returns>
+        /// <returns>POU instruction.</returns>
         private static ICommandInformation CreatePlateOutCmd()
         {
             CommandType commandType;
             string commandString;
-            // POT takes no arguments, so the command is identical for every plate-out step.
+            // POU takes no arguments, so the command is identical for every plate-out step.
             InstrumentCmdParser.ParseCmdPlateOut(out commandType, out commandString);
             return new CommandInformation { CommandType = commandType, CommandString = commandString };
         }

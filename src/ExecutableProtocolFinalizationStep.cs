@@ -58,9 +58,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates the QT instructions to use later when an Instrument Driver instance is handling that specific step.
+        /// Creates the QIT instructions to use later when an Instrument Driver instance is handling that specific step.
         /// </summary>
-        /// <returns>QT instruction.</returns>
+        /// <returns>QIT instruction.</returns>
         private static ICommandInformation CreateQuitCmd()
         {
             CommandType commandType;
@@ -70,9 +70,9 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         }
 
         /// <summary>
-        /// Creates the SSR instructions to use later when an Instrument Driver instance is handling that specific step.
+        /// Creates the SRE instructions to use later when an Instrument Driver instance is handling that specific step.
         /// </summary>
-        /// <returns>SSR instruction.</returns>
+        /// <returns>SRE instruction.</returns>
         private static ICommandInformation CreateStatusReportOffCmd()
         {
             CommandType commandType;
