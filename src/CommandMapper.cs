@@ -22,7 +22,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         /// <summary>
         /// Constructor of command mapper
         /// </summary>
-        public CommandMapper(IInstrument instument) : base(instument)
+        public CommandMapper(IInstrument instrument) : base(instrument)
         {
         }
         #endregion
@@ -144,8 +144,8 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             {
                 string temperatureCmdString;
                 InstrumentCmdParser.ParseCmdSetTemperature(Convert.ToUInt16(MultiskanGOInstrument.IncubatorSetTemperature),false, TEMPERATURE_MONITORING_INTERVAL, out commandType, out temperatureCmdString);
-                var temperatrueCmdInfo = new CommandInformation {CommandType = commandType};
-                var temperatureCmd = new InstrumentCommand(temperatrueCmdInfo, () => Instrument.SendCommand(temperatureCmdString));
+                var temperatureCmdInfo = new CommandInformation {CommandType = commandType};
+                var temperatureCmd = new InstrumentCommand(temperatureCmdInfo, () => Instrument.SendCommand(temperatureCmdString));
                 cmds.Enqueue(temperatureCmd);
             }
 

@@ -45,7 +45,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         /// </summary>
         protected ulong KineticInterval { get { return (ulong)(Interval.TotalMilliseconds / 10.0); } }
 
-        protected bool IsContinuosMode { get { return (DomainStep as MeasurementStep).ContinuousMode; } }
+        protected bool IsContinuousMode { get { return (DomainStep as MeasurementStep).ContinuousMode; } }
 
         private Queue<IExecutableStep> _steps;
 

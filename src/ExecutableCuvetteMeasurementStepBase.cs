@@ -23,7 +23,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
         protected MeasurementDevice DeviceType { get => _deviceType; set => _deviceType = value; }
 
-        protected bool IsContinuosMode { get { return (DomainStep as MeasurementStep).ContinuousMode; } }
+        protected bool IsContinuousMode { get { return (DomainStep as MeasurementStep).ContinuousMode; } }
 
         /// <summary>
         /// The first dimension of the point grid counts X points per well and the second counts Y

@@ -56,7 +56,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         /// <summary>
         /// Contains true if the measurement step is in continuous mode
         /// </summary>
-        protected bool IsContinuosMode
+        protected bool IsContinuousMode
         {
             get
             {
@@ -140,7 +140,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             // is finished before moving on.
             if (IsSingleWavelengthMeasurement)
             {
-                if (IsContinuosMode)
+                if (IsContinuousMode)
                 {
                     measurementMode = MeasurementMode.PlatewiseFastMode;
                     samplingTime = MultiskanGOSamplingTime.FastMeasurement;
@@ -156,7 +156,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 measurementMode = MeasurementMode.WellwisePrecisionMode;
                 // Unlike the cuvette step, a multi-wavelength plate read still honours continuous
                 // mode, as wellwise fast mode with the fast sampling time.
-                if (IsContinuosMode)
+                if (IsContinuousMode)
                 {
                     measurementMode = MeasurementMode.WellwiseFastMode;
                     samplingTime = MultiskanGOSamplingTime.FastMeasurement;

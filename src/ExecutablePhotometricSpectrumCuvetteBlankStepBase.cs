@@ -35,7 +35,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             string commandString;
             MeasurementMode measurementMode;
             MultiskanGOSamplingTime samplingTime;
-            if (IsContinuosMode)
+            if (IsContinuousMode)
             {
                 measurementMode = MeasurementMode.WellwiseFastMode;
                 samplingTime = MultiskanGOSamplingTime.FastMeasurement;

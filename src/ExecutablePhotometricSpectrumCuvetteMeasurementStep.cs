@@ -49,7 +49,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             string commandString;
             MeasurementMode measurementMode;
             MultiskanGOSamplingTime samplingTime;
-            if (IsContinuosMode)
+            if (IsContinuousMode)
             {
                 measurementMode = MeasurementMode.WellwiseFastMode;
                 samplingTime = MultiskanGOSamplingTime.FastMeasurement;

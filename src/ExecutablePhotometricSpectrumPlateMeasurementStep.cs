@@ -48,7 +48,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
         /// <summary>
         /// Contains true if the measurement step is in continuous mode
         /// </summary>
-        protected bool IsContinuosMode
+        protected bool IsContinuousMode
         {
             get
             {
@@ -117,7 +117,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
 
             // A spectrum is always read wellwise, so each well gets its full scan; continuous mode
             // only chooses fast mode with fast sampling or precision mode with precision sampling.
-            if (IsContinuosMode)
+            if (IsContinuousMode)
             {
                 measurementMode = MeasurementMode.WellwiseFastMode;
                 samplingTime = MultiskanGOSamplingTime.FastMeasurement;

@@ -78,7 +78,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             // precision for the fast sampling.
             if (IsSingleWavelengthMeasurement)
             {
-                if (IsContinuosMode)
+                if (IsContinuousMode)
                 {
                     mode = MeasurementMode.PlatewiseFastMode;
                     samplingTime = MultiskanGOSamplingTime.FastMeasurement;

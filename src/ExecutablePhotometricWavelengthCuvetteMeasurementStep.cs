@@ -116,7 +116,7 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             {
                 // Continuous mode trades precision for speed: fast mode with the fast sampling time
                 // instead of precision mode with the precision one.
-                if (IsContinuosMode)
+                if (IsContinuousMode)
                 {
                     measurementMode = MeasurementMode.PlatewiseFastMode;
                     samplingTime = MultiskanGOSamplingTime.FastMeasurement;

@@ -53,10 +53,10 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
                 var speed = s.ContinuousMode ? 1 : 0;
                 s.Wavelengths.ForEach(wl =>
                 {
-                    var o = new Tuple<int, int>(wl.Wavelength, speed);
+                    var entry = new Tuple<int, int>(wl.Wavelength, speed);
                     // Tuples compare by value, so a wavelength repeated with the same speed is
                     // kept once.
-                    if (!_wavelengths.Contains(o)) _wavelengths.Add(o);
+                    if (!_wavelengths.Contains(entry)) _wavelengths.Add(entry);
                 });
             });
 
@@ -64,8 +64,8 @@ namespace Brimerel.MIP.Reader.MultiskanGO.Instrument
             {
                 var speed = s.ContinuousMode ? 1 : 0;
                 // Start, end and step size must all have values, or Value throws.
-                var o = new Tuple<int, int, int, int>(s.StartWavelength.Value, s.EndWavelength.Value, s.StepSize.Value, speed);
-                if (!_spectrums.Contains(o)) _spectrums.Add(o);
+                var entry = new Tuple<int, int, int, int>(s.StartWavelength.Value, s.EndWavelength.Value, s.StepSize.Value, speed);
+                if (!_spectrums.Contains(entry)) _spectrums.Add(entry);
             });
 
             Hash = GetHash();
